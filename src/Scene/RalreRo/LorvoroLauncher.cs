@@ -11,6 +11,7 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 using RalreRo.Scripts.Common;
+using RalreRo.Scripts.Common.CustomLauncher;
 using Debug = UnityEngine.Debug;
 
 namespace RalreRo.Scripts.Scene.RalreRo
@@ -69,6 +70,7 @@ namespace RalreRo.Scripts.Scene.RalreRo
 
         protected override void Initialize(UpdatingContext context)
         {
+            context.LocalizedMessages = new PritevanUpdaterMessages();
             var conf = LauncherDataConfig.GetConfig();
 
             // An empty GamePatchRemoteLocation means patches are served from BaseUrl itself.
