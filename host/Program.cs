@@ -1,7 +1,7 @@
-// The start: a short host that does the engine's part. It builds the objects that the boot scene
-// and the two scenes would hold, sets their serialized fields while they are inactive, activates
-// them, registers each scene under its Addressables key, and runs the frame loop until the program
-// quits. With no renderer, ScreenPrinter prints what the screen shows when it changes.
+// The start: does the engine's part. It builds the objects that the boot scene and the two scenes
+// would hold, sets their serialized fields while they are inactive, activates them, registers each
+// scene under its Addressables key, and runs the frame loop until the program quits. With no
+// renderer, ScreenPrinter prints what the screen shows when it changes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,37 +27,28 @@ namespace RalreRo.Host
 {
     public static class LauncherHost
     {
-        public const string PreLauncherScene = "Assets/AssetBundles/local/scenes/00_PreRalreRoScene.unity";
-        public const string LauncherScene = "Assets/AssetBundles/local/scenes/01_RalreRoScene.unity";
-
-        /// <summary>What the screen shows, by label; a null value is not on screen.</summary>
+        /// <summary>What the screen shows, by label; null when it is not on screen.</summary>
         public static readonly Dictionary<string, Func<string>> Screen = new Dictionary<string, Func<string>>();
 
-        public static int Main(string[] args)
+        public static void Main(string[] args)
         {
-            EngineLoop.Run(args.Length > 0 ? (Action)(() => BuildLorvoroLauncherScene()) : () => Boot());
-            return 0;
+            EngineLoop.Run(args.Length > 0 ? () => BuildLorvoroLauncherScene() : () => Boot());
         }
 
-        /// <summary>The boot scene: managers, then AppMainManager, whose creation starts the app.</summary>
+        /// <summary>The boot scene; creating AppMainManager starts the app.</summary>
         public static AppMainManager Boot()
         {
-            Screen.Clear();
-            ScreenPrinter.OnFrame = null;
-            var objects = new List<GameObject>();
+            var objects = NewScreen();
             var sceneManager = New<AppSceneManager>(objects, "AppSceneManager");
             Set(sceneManager, "_unitySceneController", sceneManager.gameObject.AddComponent<UnitySceneController>());
-            var mainUi = New<MainUIManager>(objects, "MainUIManager");
-            var blackCover = New<Image>(objects, "BlackCover").gameObject;
-            Set(mainUi, "_blackCover", blackCover);
+            var blackCover = Watch(New<Image>(objects, "black cover")).gameObject;
+            Set(New<MainUIManager>(objects, "MainUIManager"), "_blackCover", blackCover);
             New<AppAssetManager>(objects, "AppAssetManager");
-            New<SetTargetFrameRate>(objects, "SetTargetFrameRate");
-            New<ScreenPrinter>(objects, "ScreenPrinter");
-            Watch("black cover", blackCover);
             Activate(objects);
-
-            Addressables.RegisterScene(PreLauncherScene, () => BuildScene<PreRalreRoSceneController, RalreRoUpdater>("pre-launcher"));
-            Addressables.RegisterScene(LauncherScene, () => BuildScene<LorvoroLauncherSceneController, PritevanGameUpdater>("launcher"));
+            Addressables.RegisterScene("Assets/AssetBundles/local/scenes/00_PreRalreRoScene.unity",
+                () => BuildScene<PreRalreRoSceneController, RalreRoUpdater>("pre-launcher"));
+            Addressables.RegisterScene("Assets/AssetBundles/local/scenes/01_RalreRoScene.unity",
+                () => BuildScene<LorvoroLauncherSceneController, PritevanGameUpdater>("launcher"));
             return new GameObject("AppMainManager").AddComponent<AppMainManager>();
         }
 
@@ -66,10 +57,16 @@ namespace RalreRo.Host
             where TController : BaseSceneController where TUpdater : LorvoroUpdaterBase
         {
             var objects = new List<GameObject>();
-            var view = BuildView(objects, label, out var startButton, out var upgradePanel);
-            var data = New<LauncherDataBase>(objects, label + " launcher data");
-            var texts = new[] { "_downloadSpeed", "_progressPercentage", "_logs", "_elapsedTime", "_sizeProgress", "_softwareVersion" };
-            foreach (var field in texts) Set(data, field, Text(objects, label + " " + field.TrimStart('_')));
+            var view = New<LorvoroLauncherSceneView>(objects, label + " view");
+            Set(view, "_logo", Picture(objects, label + " logo"));
+            Set(view, "_bg", Picture(objects, label + " background"));
+            Set(view, "_coverImg", Watch(New<Image>(objects, label + " cover")));
+            Set(view, "_launcherVersionTxt", Text(objects, label + " version"));
+            Set(view, "_startGameButton", StartButton(objects, label, out var upgradePanel));
+            Set(view, "_upgradeInformationGo", upgradePanel);
+            var data = New<LauncherDataBase>(objects, label + " data");
+            foreach (var field in new[] { "_downloadSpeed", "_progressPercentage", "_logs", "_elapsedTime", "_sizeProgress", "_softwareVersion" })
+                Set(data, field, Text(objects, label + " " + field.TrimStart('_')));
             Set(data, "_dispatcher", New<Dispatcher>(objects, label + " dispatcher"));
             Set(data, "_progressBar", New<ProgressBar>(objects, label + " progress bar"));
             var updater = New<TUpdater>(objects, label + " updater");
@@ -77,88 +74,73 @@ namespace RalreRo.Host
             var controller = New<TController>(objects, label + " controller");
             Set(controller, "_view", view);
             Set(controller, "_updater", updater);
-            WaitForClick(startButton);
             Activate(objects);
             return objects.ToArray();
         }
 
-        /// <summary>The LorvoroLauncher mode: the same update through the patch library's LauncherBase.</summary>
+        /// <summary>The same update through the patch library's LauncherBase, in a scene of its own.</summary>
         public static LorvoroLauncher BuildLorvoroLauncherScene()
         {
-            Screen.Clear();
-            ScreenPrinter.OnFrame = null;
-            const string label = "lorvoro";
-            var objects = new List<GameObject>();
-            New<SetTargetFrameRate>(objects, "SetTargetFrameRate");
-            New<ScreenPrinter>(objects, "ScreenPrinter");
-            var startButton = BuildStartButton(objects, label, out var upgradePanel);
-            var data = New<LauncherData>(objects, label + " launcher data");
-            data.ProgressPercentage = Text(objects, label + " progressPercentage");
-            data.DownloadSpeed = Text(objects, label + " downloadSpeed");
-            data.ElapsedTime = Text(objects, label + " elapsedTime");
-            data.Logs = Text(objects, label + " logs");
-            data.Dispatcher = New<Dispatcher>(objects, label + " dispatcher");
-            data.ProgressBar = New<ProgressBar>(objects, label + " progress bar");
-            var launcher = New<LorvoroLauncher>(objects, label);
+            var objects = NewScreen();
+            var data = New<LauncherData>(objects, "lorvoro data");
+            data.ProgressPercentage = Text(objects, "lorvoro progressPercentage");
+            data.DownloadSpeed = Text(objects, "lorvoro downloadSpeed");
+            data.ElapsedTime = Text(objects, "lorvoro elapsedTime");
+            data.Logs = Text(objects, "lorvoro logs");
+            data.Dispatcher = New<Dispatcher>(objects, "lorvoro dispatcher");
+            data.ProgressBar = New<ProgressBar>(objects, "lorvoro progress bar");
+            var launcher = New<LorvoroLauncher>(objects, "lorvoro");
             launcher.Data = data;
-            Set(launcher, "_startGameBtn", startButton);
+            Set(launcher, "_startGameBtn", StartButton(objects, "lorvoro", out var upgradePanel));
             Set(launcher, "_updateInfoObj", upgradePanel);
-            WaitForClick(startButton);
             Activate(objects);
             return launcher;
         }
 
-        static LorvoroLauncherSceneView BuildView(List<GameObject> objects, string label, out Button startButton, out GameObject upgradePanel)
+        static List<GameObject> NewScreen()
         {
-            var view = New<LorvoroLauncherSceneView>(objects, label + " view");
-            var logo = New<RawImage>(objects, label + " logo");
-            var background = New<RawImage>(objects, label + " background");
-            var cover = New<Image>(objects, label + " cover");
-            startButton = BuildStartButton(objects, label, out upgradePanel);
-            Set(view, "_logo", logo);
-            Set(view, "_bg", background);
-            Set(view, "_coverImg", cover);
-            Set(view, "_launcherVersionTxt", Text(objects, label + " version"));
-            Set(view, "_startGameButton", startButton);
-            Set(view, "_upgradeInformationGo", upgradePanel);
-            Watch(label + " cover", cover.gameObject);
-            Screen[label + " logo"] = () => Image(logo);
-            Screen[label + " background"] = () => Image(background);
-            return view;
+            Screen.Clear();
+            ScreenPrinter.OnFrame = null;
+            var objects = new List<GameObject>();
+            New<SetTargetFrameRate>(objects, "SetTargetFrameRate");
+            New<ScreenPrinter>(objects, "ScreenPrinter");
+            return objects;
         }
 
-        static Button BuildStartButton(List<GameObject> objects, string label, out GameObject upgradePanel)
+        /// <summary>The Start button; once it shows, Enter clicks it (the player's click).</summary>
+        static Button StartButton(List<GameObject> objects, string label, out GameObject upgradePanel)
         {
-            var startButton = New<Button>(objects, label + " Start button");
-            startButton.gameObject.AddComponent<DisableOnAwake>();
-            upgradePanel = New<Image>(objects, label + " upgrade panel").gameObject;
-            Watch(label + " upgrade panel", upgradePanel);
-            Watch(label + " Start button", startButton.gameObject);
-            return startButton;
-        }
-
-        /// <summary>The player's click: Enter once the Start button shows.</summary>
-        static void WaitForClick(Button startButton)
-        {
+            upgradePanel = Watch(New<Image>(objects, label + " upgrade panel")).gameObject;
+            var button = Watch(New<Button>(objects, label + " Start button"));
+            button.gameObject.AddComponent<DisableOnAwake>();
             var main = SynchronizationContext.Current;
             var waiting = false;
             ScreenPrinter.OnFrame += () =>
             {
-                if (waiting || !startButton || !startButton.gameObject.activeSelf) return;
+                if (waiting || !button || !button.gameObject.activeSelf) return;
                 waiting = true;
                 Console.WriteLine("Press Enter to start the game.");
                 Task.Run(() =>
                 {
                     Console.ReadLine();
-                    main.Post(_ => startButton.onClick.Invoke(), null);
+                    main.Post(_ => button.onClick.Invoke(), null);
                 });
             };
+            return button;
         }
 
-        static string Image(RawImage image) =>
-            !image ? null : image.texture is Texture2D texture ? $"loaded ({texture.bytes.Length} bytes)" : "blank";
+        static RawImage Picture(List<GameObject> objects, string label)
+        {
+            var image = New<RawImage>(objects, label);
+            Screen[label] = () => !image ? null : image.texture is Texture2D texture ? $"loaded ({texture.bytes.Length} bytes)" : "blank";
+            return image;
+        }
 
-        static void Watch(string label, GameObject go) => Screen[label] = () => !go ? null : go.activeSelf ? "shown" : "hidden";
+        static T Watch<T>(T shown) where T : Component
+        {
+            Screen[shown.name] = () => !shown ? null : shown.gameObject.activeSelf ? "shown" : "hidden";
+            return shown;
+        }
 
         static TMP_Text Text(List<GameObject> objects, string label)
         {
@@ -175,22 +157,14 @@ namespace RalreRo.Host
             return go.AddComponent<T>();
         }
 
-        static void Activate(List<GameObject> objects)
-        {
-            foreach (var go in objects) go.SetActive(true);
-        }
+        static void Activate(List<GameObject> objects) => objects.ForEach(go => go.SetActive(true));
 
         /// <summary>Sets a serialized field, as a scene file would.</summary>
-        public static void Set(object target, string field, object value)
+        static void Set(object target, string field, object value)
         {
-            for (var type = target.GetType(); type != null; type = type.BaseType)
-            {
-                var info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (info == null) continue;
-                info.SetValue(target, value);
-                return;
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
+            var type = target.GetType();
+            while (type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) == null) type = type.BaseType;
+            type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).SetValue(target, value);
         }
     }
 

@@ -4,7 +4,6 @@
 // outside the game folder (the launcher's own).
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -26,7 +25,7 @@ namespace MHLab.Patch.Core
         public string ExecutableToRun;
     }
 
-    /// <summary>The server's settings override, read from &lt;RemoteUrl&gt;/settings_override.json.</summary>
+    /// <summary>Read from &lt;RemoteUrl&gt;/settings_override.json.</summary>
     public class SettingsOverride
     {
         public bool DebugMode;
@@ -71,12 +70,8 @@ namespace MHLab.Patch.Core.Utilities
         {
             var unit = 0;
             double value = bytes;
-            while (value >= 1000 && unit < Units.Length - 1)
-            {
-                value /= 1000;
-                unit++;
-            }
-            return (unit == 0 ? bytes.ToString(CultureInfo.InvariantCulture) : value.ToString("F" + decimals, CultureInfo.InvariantCulture)) + Units[unit];
+            for (; value >= 1000 && unit < Units.Length - 1; unit++) value /= 1000;
+            return (unit == 0 ? bytes.ToString() : value.ToString("F" + decimals, CultureInfo.InvariantCulture)) + Units[unit];
         }
     }
 }
@@ -114,7 +109,6 @@ namespace MHLab.Patch.Core.Client.IO
         long _bytes;
         DateTime _lastTick = DateTime.UtcNow;
 
-        /// <summary>Bytes per second between the last two ticks.</summary>
         public long DownloadSpeed { get; private set; }
         public string FormattedDownloadSpeed => FormatUtility.FormatSizeDecimal(DownloadSpeed, 2) + "/s";
 
@@ -142,7 +136,6 @@ namespace MHLab.Patch.Core.Client.IO
 
         public string DownloadString(string url) => Http.GetStringAsync(url, _cancel.Token).GetAwaiter().GetResult();
 
-        /// <summary>Downloads to <paramref name="path"/>, reporting the bytes received so far.</summary>
         public void DownloadFile(string url, string path, Action<long> progress)
         {
             using (var response = Http.GetAsync(url, HttpCompletionOption.ResponseHeadersRead, _cancel.Token).GetAwaiter().GetResult())
@@ -199,16 +192,13 @@ namespace MHLab.Patch.Core.Client
     {
         readonly ILauncherSettings _settings;
         public Logger(ILauncherSettings settings) => _settings = settings;
-
         public void Info(string message) => UnityEngine.Debug.Log("[Patch] " + message);
+        public void Error(Exception exception, string message) => UnityEngine.Debug.LogError("[Patch] " + message);
 
-        /// <summary>Written only in debug mode.</summary>
         public void Debug(string message)
         {
-            if (_settings.DebugMode) UnityEngine.Debug.Log("[Patch debug] " + message);
+            if (_settings.DebugMode) Info(message);
         }
-
-        public void Error(Exception exception, string message) => UnityEngine.Debug.LogError("[Patch] " + message);
     }
 
     public interface IUpdater
@@ -221,7 +211,7 @@ namespace MHLab.Patch.Core.Client
         internal readonly List<IUpdater> Steps = new List<IUpdater>();
         public event EventHandler<IUpdater> PerformedStep;
 
-        /// <summary>Runs the steps in order and stops after one that left the context dirty.</summary>
+        /// <summary>Stops after a step that left the context dirty.</summary>
         internal void Run(UpdatingContext context)
         {
             foreach (var step in Steps)
@@ -257,7 +247,7 @@ namespace MHLab.Patch.Core.Client
 
         public void RegisterUpdateStep(IUpdater step) => Runner.Steps.Add(step);
 
-        /// <summary>Applies the server's override, when there is one, before the steps run.</summary>
+        /// <summary>Applied, when the server has one, before the steps run.</summary>
         public void OverrideSettings<T>(Action<ILauncherSettings, T> apply)
         {
             _overrideSettings = () =>
@@ -275,7 +265,6 @@ namespace MHLab.Patch.Core.Client
             };
         }
 
-        /// <summary>Runs the registered steps on the calling thread.</summary>
         public void Update()
         {
             _overrideSettings?.Invoke();
@@ -314,7 +303,6 @@ namespace MHLab.Patch.Core.Client
         public string Hash;
     }
 
-    /// <summary>Brings a local folder up to date with the files that a remote index lists.</summary>
     public abstract class FilesUpdater : IUpdater
     {
         protected readonly UpdatingContext Context;

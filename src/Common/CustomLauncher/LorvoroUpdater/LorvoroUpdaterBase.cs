@@ -9,9 +9,8 @@ using UnityEngine;
 namespace RalreRo.Scripts.Common.CustomLauncher.LorvoroUpdater
 {
     /// <summary>
-    /// What both scenes' updaters share: a patch context for LauncherDataBase's RemoteUrl, whose
-    /// progress, download completions, log lines and elapsed time LauncherDataBase shows. The
-    /// update runs off the main thread; its end is handed back through the dispatcher.
+    /// What both scenes' updaters share: LauncherDataBase shows the update's progress, log lines
+    /// and elapsed time. The update runs off the main thread; its end comes back on the main one.
     /// </summary>
     public abstract class LorvoroUpdaterBase : MonoBehaviour
     {
@@ -21,9 +20,7 @@ namespace RalreRo.Scripts.Common.CustomLauncher.LorvoroUpdater
 
         public LauncherDataBase LauncherDataBase => _launcherDataBase;
 
-        /// <summary>
-        /// The install root is the parent of Application.dataPath, as in LorvoroLauncher.
-        /// </summary>
+        /// <summary>The install root is the parent of Application.dataPath, as in LorvoroLauncher.</summary>
         public void InitializeLauncher()
         {
             var settings = new LauncherSettings
@@ -61,18 +58,14 @@ namespace RalreRo.Scripts.Common.CustomLauncher.LorvoroUpdater
 
         protected abstract IUpdater CreateUpdateStep(UpdatingContext context);
 
-        /// <summary>Runs on the main thread.</summary>
         protected abstract void UpdateCompleted();
 
-        /// <summary>Runs on the main thread.</summary>
         protected virtual void UpdateFailed(Exception e)
         {
             LauncherDataBase.Log(Context.LocalizedMessages.UpdateProcessFailed);
         }
 
-        /// <summary>
-        /// Gives the executable its execute rights, starts it, and quits this launcher.
-        /// </summary>
+        /// <summary>Gives the executable its execute rights, starts it, and quits this launcher.</summary>
         protected void StartApplicationAndQuit(string path, string arguments)
         {
             FilesManager.EnsureExecutePrivileges(path);
