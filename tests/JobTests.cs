@@ -146,6 +146,16 @@ namespace RalreRo.Tests
             Assert.Equal(LauncherDataConfig.GetConfig().BaseUrl, Settings(launcher).RemoteUrl);
         }
 
+        [Fact]
+        public void LorvoroLauncher_DisablingItCancelsTheDownload()
+        {
+            using var f = new LauncherFixture();
+            LorvoroLauncher launcher = null;
+            f.Run(() => launcher = LauncherHost.BuildLorvoroLauncherScene(), () => true);
+            Object.Destroy(launcher);
+            Assert.True(f.Run(() => { }, () => f.Shown("lorvoro logs") == "Updating process failed!"));
+        }
+
         [Theory]
         [InlineData(false, "hidden")]
         [InlineData(true, "shown")]
