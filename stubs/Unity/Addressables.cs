@@ -15,7 +15,6 @@ namespace UnityEngine.SceneManagement
     public class Scene
     {
         internal GameObject[] roots;
-        public string name { get; internal set; }
         public GameObject[] GetRootGameObjects() => roots.Where(go => go).ToArray();
     }
 }
@@ -54,7 +53,7 @@ namespace UnityEngine.AddressableAssets
         {
             if (!_initialized) throw new InvalidOperationException("Addressables are not initialized.");
             if (!Scenes.TryGetValue(key, out var build)) throw new KeyNotFoundException("No scene under the key " + key);
-            return new AsyncOperationHandle<SceneInstance>(new SceneInstance { Scene = new Scene { name = key, roots = build() } });
+            return new AsyncOperationHandle<SceneInstance>(new SceneInstance { Scene = new Scene { roots = build() } });
         }
 
         public static AsyncOperationHandle<SceneInstance> UnloadSceneAsync(SceneInstance scene)
