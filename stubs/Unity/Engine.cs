@@ -88,7 +88,6 @@ namespace UnityEngine
     {
         internal readonly CancellationTokenSource destroyCancellation = new CancellationTokenSource();
         public GameObject gameObject { get; internal set; }
-        public T GetComponent<T>() => gameObject.GetComponent<T>();
     }
 
     public class MonoBehaviour : Component
