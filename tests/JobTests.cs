@@ -61,6 +61,9 @@ namespace RalreRo.Tests
                 await AppSceneManager.instance.ProcessUnityScene(new CommonSceneContext("A"));
                 await AppSceneManager.instance.ProcessUnityScene(new CommonSceneContext("A"), true);
                 await AppSceneManager.instance.BackToTopScene();
+                var top = Object.FindObjectOfType<PreRalreRoSceneController>();
+                await AppSceneManager.instance.BackToTopScene(true);
+                Assert.False(top);
             });
             var created = "create, black cover shown";
             Assert.Equal(new[] { created, "destroy", created, "destroy" }, RecordingController.Calls);
@@ -96,6 +99,15 @@ namespace RalreRo.Tests
             Assert.True(f.Run(() => LauncherHost.Boot(), () => f.Shown("launcher cover") != null));
             Assert.Contains("[screen] pre-launcher background: loaded", f.Output.ToString());
             Assert.Contains("[screen] pre-launcher logo: loaded", f.Output.ToString());
+        }
+
+        [Fact]
+        public void Launcher_AFailedImageDownloadStillUpdatesTheGame()
+        {
+            using var f = new LauncherFixture();
+            File.Delete(Path.Combine(f.Served, "Assets/logo.png"));
+            Assert.True(f.Run(() => LauncherHost.Boot(), () => f.Shown("launcher Start button") == "shown"));
+            Assert.Equal("hidden", f.Shown("launcher cover"));
         }
 
         [Fact]

@@ -101,8 +101,8 @@ namespace MHLab.Patch.Launcher.Scripts
 
     /// <summary>
     /// Creates the settings and the context on Awake (OverrideSettings, then Initialize); on Start
-    /// runs the registered steps off the main thread, then UpdateCompleted, or UpdateFailed on the
-    /// main thread. A step that left the context dirty ends the run without completing it.
+    /// runs the registered steps off the main thread, then UpdateCompleted or UpdateFailed there too.
+    /// A step that left the context dirty ends the run without completing it.
     /// </summary>
     public abstract class LauncherBase : MonoBehaviour
     {
@@ -143,7 +143,7 @@ namespace MHLab.Patch.Launcher.Scripts
                 }
                 catch (Exception e)
                 {
-                    Data.Dispatcher.Invoke(() => UpdateFailed(e));
+                    UpdateFailed(e);
                 }
                 finally
                 {

@@ -69,6 +69,7 @@ namespace UnityEngine
         /// <summary>Awake runs once, the first time the object is active.</summary>
         public void SetActive(bool value)
         {
+            if (SynchronizationContext.Current != EngineLoop.Context) throw new InvalidOperationException("SetActive can only be called from the main thread.");
             activeSelf = value;
             if (value)
                 foreach (var component in components.ToArray()) Wake(component);
@@ -155,7 +156,7 @@ namespace UnityEngine
     public static class EngineLoop
     {
         static readonly ConcurrentQueue<Action> Posted = new ConcurrentQueue<Action>();
-        static readonly MainThreadContext Context = new MainThreadContext();
+        internal static readonly SynchronizationContext Context = new MainThreadContext();
         internal static volatile bool quit;
 
         class MainThreadContext : SynchronizationContext

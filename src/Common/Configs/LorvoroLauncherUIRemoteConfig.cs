@@ -24,10 +24,10 @@ namespace RalreRo.Scripts.Common.Configs
             var downloadRootPath = System.IO.Path.Combine(launcherConfig.BaseUrl, launcherConfig.ConfigRemoteLocation);
             Debug.Log($"[LorvoroLauncherUIRemoteConfig] Download Root Path: {downloadRootPath}");
 
-            var configFilePath = System.IO.Path.Combine(downloadRootPath, CONFIG_FILE_NAME);
+            var configFilePath = System.IO.Path.Combine(downloadRootPath, CONFIG_FILE_NAME).Replace('\\', '/');
             Debug.Log($"[LorvoroLauncherUIRemoteConfig] Download config File Path: {configFilePath}");
 
-            UnityWebRequest www = new UnityWebRequest(configFilePath);
+            using UnityWebRequest www = new UnityWebRequest(configFilePath);
             www.downloadHandler = new DownloadHandlerBuffer();
             await www.SendWebRequest();
 

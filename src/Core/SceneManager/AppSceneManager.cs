@@ -51,7 +51,7 @@ namespace RalreRo.Scripts.Core.SceneManager
         {
             var context = new CommonSceneContext(TOP_SCENE_NAME);
             context.SetSceneType(BaseSceneContext.CustomSceneType.UNITY_SCENE);
-            await ProcessUnityScene(context);
+            await ProcessUnityScene(context, isForce);
         }
 
         private void OnValidate()

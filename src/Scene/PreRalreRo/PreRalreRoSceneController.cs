@@ -38,7 +38,7 @@ namespace RalreRo.Scripts.Scene.PreRalreRo
             var launcherDataBase = _updater.LauncherDataBase;
             var config = LauncherDataConfig.GetConfig();
 
-            launcherDataBase.RemoteUrl = Path.Combine(config.BaseUrl, config.GamePatchRemoteLocation);
+            launcherDataBase.RemoteUrl = Path.Combine(config.BaseUrl, config.GamePatchRemoteLocation).Replace('\\', '/');
             launcherDataBase.LauncherExecutableName = Path.Combine(config.LauncherExeName);
             launcherDataBase.GameExecutableName = Path.Combine(config.GameExeName);
         }
@@ -63,9 +63,9 @@ namespace RalreRo.Scripts.Scene.PreRalreRo
                 if (config != null)
                 {
                     // URL is BaseUrl, then AssetRemoteLocation, then ImageString, joined by
-                    // Path.Combine.
+                    // Path.Combine with '/' separators.
                     var url = Path.Combine(appConfig.BaseUrl, appConfig.AssetRemoteLocation);
-                    url = Path.Combine(url, config.ImageString);
+                    url = Path.Combine(url, config.ImageString).Replace('\\', '/');
                     Debug.Log(url);
                     await _view.LoadBackground(url, this.GetCancellationTokenOnDestroy());
                 }
@@ -76,7 +76,7 @@ namespace RalreRo.Scripts.Scene.PreRalreRo
                 if (config != null)
                 {
                     var url = Path.Combine(appConfig.BaseUrl, appConfig.AssetRemoteLocation);
-                    url = Path.Combine(url, config.ImageString);
+                    url = Path.Combine(url, config.ImageString).Replace('\\', '/');
                     Debug.Log(url);
                     await _view.LoadLogo(url, this.GetCancellationTokenOnDestroy());
                 }
@@ -84,7 +84,6 @@ namespace RalreRo.Scripts.Scene.PreRalreRo
             catch (System.Exception exception)
             {
                 Debug.LogException(exception);
-                throw;
             }
         }
     }

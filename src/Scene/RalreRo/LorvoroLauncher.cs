@@ -74,7 +74,7 @@ namespace RalreRo.Scripts.Scene.RalreRo
             var conf = LauncherDataConfig.GetConfig();
 
             // An empty GamePatchRemoteLocation means patches are served from BaseUrl itself.
-            var remoteUrl = string.IsNullOrEmpty(conf.GamePatchRemoteLocation) ? conf.BaseUrl : Path.Combine(conf.BaseUrl,conf.GamePatchRemoteLocation);
+            var remoteUrl = string.IsNullOrEmpty(conf.GamePatchRemoteLocation) ? conf.BaseUrl : Path.Combine(conf.BaseUrl,conf.GamePatchRemoteLocation).Replace('\\', '/');
             
             context.Settings.RemoteUrl = remoteUrl;
             
@@ -194,7 +194,7 @@ namespace RalreRo.Scripts.Scene.RalreRo
             // click.
             if (Data.LaunchAnywayOnError)
             {
-                StartGame();
+                Data.Dispatcher.Invoke(StartGame);
             }
         }
 

@@ -59,7 +59,7 @@ namespace RalreRo.Scripts.Scene.RalreRo
             var launcherDataBase = _updater.LauncherDataBase;
             var config = LauncherDataConfig.GetConfig();
 
-            launcherDataBase.RemoteUrl = Path.Combine(config.BaseUrl, config.GamePatchRemoteLocation);
+            launcherDataBase.RemoteUrl = Path.Combine(config.BaseUrl, config.GamePatchRemoteLocation).Replace('\\', '/');
             // Path.Combine with a single argument returns it unchanged, so these are the
             // configured names as they are.
             launcherDataBase.LauncherExecutableName = Path.Combine(config.LauncherExeName);
@@ -91,9 +91,9 @@ namespace RalreRo.Scripts.Scene.RalreRo
                 if (config != null)
                 {
                     // The URL is BaseUrl, then AssetRemoteLocation, then the entry's ImageString,
-                    // joined by Path.Combine.
+                    // joined by Path.Combine with '/' separators.
                     var url = Path.Combine(appConfig.BaseUrl, appConfig.AssetRemoteLocation);
-                    url = Path.Combine(url, config.ImageString);
+                    url = Path.Combine(url, config.ImageString).Replace('\\', '/');
                     Debug.Log(url);
                     await _view.LoadBackground(url, this.GetCancellationTokenOnDestroy());
                 }
@@ -104,7 +104,7 @@ namespace RalreRo.Scripts.Scene.RalreRo
                 if (config != null)
                 {
                     var url = Path.Combine(appConfig.BaseUrl, appConfig.AssetRemoteLocation);
-                    url = Path.Combine(url, config.ImageString);
+                    url = Path.Combine(url, config.ImageString).Replace('\\', '/');
                     Debug.Log(url);
                     await _view.LoadLogo(url, this.GetCancellationTokenOnDestroy());
                 }
@@ -112,7 +112,6 @@ namespace RalreRo.Scripts.Scene.RalreRo
             catch (System.Exception exception)
             {
                 Debug.LogException(exception);
-                throw;
             }
         }
 
