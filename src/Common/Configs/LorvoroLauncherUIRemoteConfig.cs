@@ -34,7 +34,7 @@ namespace RalreRo.Scripts.Common.Configs
             // The response text is parsed as received. A later forced retrieve replaces the cached
             // instance.
             configInstance = JsonConvert.DeserializeObject<LorvoroLauncherSceneUIConfig>(www.downloadHandler.text);
-            return configInstance  ;
+            return configInstance;
         }
     }
     

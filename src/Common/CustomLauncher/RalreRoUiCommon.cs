@@ -18,10 +18,10 @@ namespace RalreRo.Scripts.Common.CustomLauncher
                 // A zero TotalSteps is clamped to 1 so neither division below can divide by zero;
                 // the bar and the percent then show 0.
                 var total = Math.Max(e.TotalSteps, 1);
-                var progressPercentage = (float)e.CurrentSteps / (float)total;
+                var progressPercentage = (float)e.CurrentSteps / total;
                 // Integer division truncates, so 999 of 1000 steps shows 99 rather than rounding
                 // up to 100.
-                var progressPercent = $"{((e.CurrentSteps * 100) / total).ToString()}";
+                var progressPercent = ((e.CurrentSteps * 100) / total).ToString();
 
                 SetProgressBar(progressPercentage);
                 SetProcessPercentText(progressPercent);
@@ -41,13 +41,13 @@ namespace RalreRo.Scripts.Common.CustomLauncher
             {
                 // Paths of three or more segments keep only the first and last: "a/b/c.txt"
                 // becomes "a/.../c.txt". Only '/' splits, not '\'.
-                var logs = logStr.Split('/');
+                var segments = logStr.Split('/');
                 string toLogStr;
-                if (logs.Length > 2)
+                if (segments.Length > 2)
                 {
-                    toLogStr = logs.FirstOrDefault();
+                    toLogStr = segments.FirstOrDefault();
                     toLogStr += "/.../";
-                    toLogStr += logs[logs.Length - 1];
+                    toLogStr += segments[segments.Length - 1];
                 }
                 else
                     toLogStr = logStr;

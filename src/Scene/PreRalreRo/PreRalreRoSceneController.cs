@@ -39,8 +39,8 @@ namespace RalreRo.Scripts.Scene.PreRalreRo
             var config = LauncherDataConfig.GetConfig();
 
             launcherDataBase.RemoteUrl = Path.Combine(config.BaseUrl, config.GamePatchRemoteLocation).Replace('\\', '/');
-            launcherDataBase.LauncherExecutableName = Path.Combine(config.LauncherExeName);
-            launcherDataBase.GameExecutableName = Path.Combine(config.GameExeName);
+            launcherDataBase.LauncherExecutableName = config.LauncherExeName;
+            launcherDataBase.GameExecutableName = config.GameExeName;
         }
 
         public override UniTask OnDestroyScene()

@@ -37,9 +37,7 @@ namespace RalreRo.Scripts.Scene.RalreRo
         {
             try
             {
-                var str = string.Empty;
-                str = Directory.GetParent(Application.dataPath).FullName;
-                settings.RootPath = FilesManager.SanitizePath(str);
+                settings.RootPath = FilesManager.SanitizePath(Directory.GetParent(Application.dataPath).FullName);
             }
             catch (Exception e)
             {

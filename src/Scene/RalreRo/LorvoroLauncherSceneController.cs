@@ -60,10 +60,8 @@ namespace RalreRo.Scripts.Scene.RalreRo
             var config = LauncherDataConfig.GetConfig();
 
             launcherDataBase.RemoteUrl = Path.Combine(config.BaseUrl, config.GamePatchRemoteLocation).Replace('\\', '/');
-            // Path.Combine with a single argument returns it unchanged, so these are the
-            // configured names as they are.
-            launcherDataBase.LauncherExecutableName = Path.Combine(config.LauncherExeName);
-            launcherDataBase.GameExecutableName = Path.Combine(config.GameExeName);
+            launcherDataBase.LauncherExecutableName = config.LauncherExeName;
+            launcherDataBase.GameExecutableName = config.GameExeName;
         }
 
         void StartGameApp()

@@ -110,8 +110,7 @@ namespace RalreRo.Scripts.Common.CustomLauncher.Base
                     {
                         // Elapsed is read when the dispatched action runs, which may be later than
                         // the tick that queued it.
-                        var ts = TimeSpan.FromSeconds(Elapsed);
-                        SetElapsedTimeText(ts);
+                        SetElapsedTimeText(TimeSpan.FromSeconds(Elapsed));
                         updateDownloadSpeed.Invoke();
                     });
                 }
@@ -151,7 +150,7 @@ namespace RalreRo.Scripts.Common.CustomLauncher.Base
         }
 
         /// <summary>
-        /// Set the download speed txet.
+        /// Set the download speed text.
         /// </summary>
         /// <param name="speedText"></param>
         public void SetDownloadSpeedText(string speedText)
